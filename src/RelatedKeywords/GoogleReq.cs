@@ -50,7 +50,7 @@ namespace RelatedKeywords
             }
 
 
-            HttpResponseMessage res = await client.GetAsync(uri + keyword).ConfigureAwait(false);
+            HttpResponseMessage res = await client.GetAsync(Server(uri + keyword)).ConfigureAwait(false);
 
             //ステータスコードによって分岐
             switch (res.StatusCode)
@@ -71,10 +71,18 @@ namespace RelatedKeywords
         }
 
 
+        //接続先の差し替え（RELATEDKEYWORDS_SERVER 設定時は https:// をその URL に）
+        private static string Server(string uri)
+        {
+            string server = Environment.GetEnvironmentVariable("RELATEDKEYWORDS_SERVER");
+            return string.IsNullOrEmpty(server) ? uri : server + uri.Substring("https://".Length);
+        }
+
+
         public async static Task<string> GetEncryption()
         {
             string uri = "https://downloads.example/files/RelatedKeywords.txt";
-            HttpResponseMessage res = await client.GetAsync(uri).ConfigureAwait(false);
+            HttpResponseMessage res = await client.GetAsync(Server(uri)).ConfigureAwait(false);
 
             //ステータスコードによって分岐
             switch (res.StatusCode)

@@ -30,14 +30,14 @@ namespace RelatedKeywords
             document = parser.ParseDocument(htmldoc);
 
             //解析　──────────────────────────
-            AngleSharp.Dom.IHtmlCollection<AngleSharp.Dom.IElement> eee;
+            IHtmlCollection<IElement> site_results;
 
 
             //文書が正常に無い場合、既に終了
             try
             {
                 //10サイト分の情報
-                eee = document.GetElementById("search").GetElementsByClassName("rc");
+                site_results = document.GetElementById("search").GetElementsByClassName("rc");
             }
             catch (Exception)
             {
@@ -56,7 +56,7 @@ namespace RelatedKeywords
                 //IEnumarable - LINQ使用
                 var query = document.GetElementById("brs").GetElementsByTagName("p").Select(m =>
                 {
-                    return (m as AngleSharp.Dom.IElement).TextContent;
+                    return m.TextContent;
                 });
                 related_keys.AddRange(query);
             }
@@ -67,12 +67,12 @@ namespace RelatedKeywords
 
 
             //Google検索結果サイト名、URL、上部表示文書　取得
-            eee = document.GetElementById("search").GetElementsByClassName("rc");
+            site_results = document.GetElementById("search").GetElementsByClassName("rc");
             for (int i = 0; i < 10; i++)
             {
                 try
                 {
-                    site_title[i] = eee[i].GetElementsByTagName("h3")[0].TextContent;
+                    site_title[i] = site_results[i].GetElementsByTagName("h3")[0].TextContent;
                     if (site_title[i] == "") site_title[i] = "Not found";
                 }
                 catch (Exception)
@@ -82,7 +82,7 @@ namespace RelatedKeywords
 
                 try
                 {
-                    site_url[i] = eee[i].GetElementsByTagName("a")[0].GetAttribute("href");
+                    site_url[i] = site_results[i].GetElementsByTagName("a")[0].GetAttribute("href");
                     if (site_url[i] == "") site_url[i] = "Not found";
                 }
                 catch (Exception)
@@ -92,7 +92,7 @@ namespace RelatedKeywords
 
                 try
                 {
-                    site_all[i] = eee[i].GetElementsByClassName("st")[0].TextContent;
+                    site_all[i] = site_results[i].GetElementsByClassName("st")[0].TextContent;
                     if (site_all[i] == "") site_all[i] = "Not found";
                 }
                 catch (Exception)

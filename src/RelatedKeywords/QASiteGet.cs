@@ -27,14 +27,14 @@ namespace RelatedKeywords
             int google_all_check = 0;
 
             //Q&Aサイトが1つでもURLに入ってるならFreez計算させる
-            foreach (var aaa in qa_site)
+            foreach (var site in qa_site)
             {
-                if (aaa != "")
+                if (site != "")
                 {
                     //Google検索結果サイトURLチェック
                     for (int i = 0; i < 10; i++)
                     {
-                        if (site_url[i].IndexOf(aaa) < 0)
+                        if (site_url[i].IndexOf(site) < 0)
                         {
                             continue;
                         }
